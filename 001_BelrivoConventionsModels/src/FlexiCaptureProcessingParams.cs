@@ -1,0 +1,84 @@
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using Belrivo.Cloud.Clients.FlexiCapture.DataSet;
+
+
+namespace Belrivo.Conventions.Models
+{
+    public class FlexiCaptureProcessingParams : INotifyPropertyChanged
+    {
+        private WorkflowTypes _WorkflowTypes;
+        private WTExportVariants _WTExportVariants;
+        private Cloud.Clients.FlexiCapture.DataSet.CreateDocumentOptions _WtAssemblingRules;
+
+
+        /// <summary>
+        /// Each setter here notifies on every assignment, even when the value is unchanged, so
+        /// listeners must tolerate repeats.
+        /// </summary>
+        public WorkflowTypes WorkflowType
+        {
+            get => _WorkflowTypes;
+            set
+            {
+                _WorkflowTypes = value;
+
+                OnPropertyChanged(nameof(WorkflowType));
+            }
+        }
+
+
+        public WTExportVariants WtExportVariants 
+        { 
+            get => _WTExportVariants; 
+            
+            set
+            {
+                _WTExportVariants = value;
+
+                OnPropertyChanged(nameof(WtExportVariants));
+            }
+        }
+
+        public CreateDocumentOptions WtAssemblingRules 
+        {
+            get => _WtAssemblingRules; 
+            
+            set
+            {
+                _WtAssemblingRules = value;
+
+                OnPropertyChanged(nameof(WtAssemblingRules));
+            } 
+        }
+
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+
+        /// <summary>
+        /// Setters pass their names through nameof, so CallerMemberName fills in only when the
+        /// argument is omitted. With no subscribers, raising does nothing.
+        /// </summary>
+        private void OnPropertyChanged([CallerMemberName] string propertyName = "")
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+
+        public static FlexiCaptureProcessingParams CreateDefaultParams()
+        {
+            // No handler can be attached before this method returns, so these assignments notify
+            // nobody.
+            var params1 = new FlexiCaptureProcessingParams();
+            params1.WorkflowType = WorkflowTypes.Unattanded;
+            params1.WtAssemblingRules = CreateDocumentOptions.ForEachFile;
+            // Six export values are OR-ed into one.
+            params1.WtExportVariants = WTExportVariants.ExportToXML | WTExportVariants.ExportToXLS
+                | WTExportVariants.ExportToCSV | WTExportVariants.ExportToTXT | WTExportVariants.ExportToTIFF
+                | WTExportVariants.ExportToPDF;
+            
+            return params1;
+        }
+    }
+}
