@@ -12,5 +12,6 @@ namespace BelriVo.FlexiCapture.Common.Constants
         public static readonly string PortalLogin = nameof(PortalLogin);
         public static readonly string PortalPassword = nameof(PortalPassword);
         public static readonly string ProjectDatabaseConnectionString = "ProjectConnectionConfig";
+        public static readonly string PortalAddress = nameof(PortalAddress);
     }
 }

@@ -5,7 +5,6 @@ using ABBYY.FlexiCapture;
 using BelriVo.FlexiCapture.Common.Constants;
 using BelriVo.FlexiCapture.Common.Extensions.Exceptions;
 using Belrivo.Conventions.Constants;
-using Belrivo.Conventions.Exceptions;
 using Belrivo.Conventions.Models;
 using Belrivo.Conventions.Security;
 using Serilog;

@@ -111,6 +111,8 @@ namespace BelriVo.FlexiCapture.Common.Mapping
                                 // ToUniversalTime treats an Unspecified Kind as local time.
                                 property.SetValue(result, dateTime.ToUniversalTime());
                             }
+                            else
+                                property.SetValue(result, dateTime);
                         }
                     }
                 }

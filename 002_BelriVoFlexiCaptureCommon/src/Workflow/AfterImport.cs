@@ -123,7 +123,7 @@ namespace BelriVo.FlexiCapture.Common.Workflow
 
             return  batchInfo.BatchName == Batch.Name 
                 && batchInfo.UserIdentifier == Batch.CreatedBy.Name
-                && batchInfo.FlexiCaptureProcessingParams.WtExportVariants != Belrivo.Conventions.Models.WtExportVariants.Undefined;
+                && batchInfo.FlexiCaptureProcessingParams.WtExportVariants != Belrivo.Cloud.Clients.FlexiCapture.DataSet.WTExportVariants.Undefined;
         }
         private bool BatchWasCreatedByBelrivoPortal()
         {
