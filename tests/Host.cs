@@ -1,6 +1,7 @@
 using ABBYY.FlexiCapture;
 using ABBYY.FlexiCapture.FCTools;
 using BelriVo.FlexiCapture.Common.Constants;
+using Portal;
 using SqlServer;
 using Xunit;
 
@@ -15,8 +16,10 @@ namespace BelriVo.FlexiCapture.Common.Tests
     internal static class Host
     {
         public const string Alice = "alice@example.com", Bob = "bob@example.com", AcmeId = "10";
+        public const string PortalLogin = "belrivo", PortalPassword = "portal-secret";
 
         public static readonly TdsServer Sql = StartSql();
+        public static readonly PortalServer Portal = PortalServer.Start(PortalLogin, PortalPassword);
 
         private static TdsServer StartSql()
         {
@@ -34,6 +37,9 @@ namespace BelriVo.FlexiCapture.Common.Tests
             var variables = project.EnvironmentVariables;
             variables.Set(EnvironmentalVariables.LoggingDbConnectionString, "Provider=SQLOLEDB.1;" + Sql.ConnectionString);
             variables.Set(EnvironmentalVariables.ProjectDatabaseConnectionString, "Provider=SQLOLEDB.1;" + Sql.ConnectionString);
+            variables.Set(EnvironmentalVariables.PortalLogin, PortalLogin);
+            variables.Set(EnvironmentalVariables.PortalPassword, PortalPassword);
+            variables.Set(EnvironmentalVariables.PortalAddress, Portal.Address);
             ScriptContext.Project = project;
             return project;
         }

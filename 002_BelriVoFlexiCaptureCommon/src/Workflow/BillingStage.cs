@@ -70,26 +70,26 @@ namespace BelriVo.FlexiCapture.Common.Workflow
             Log.Logger.Verbose("BillingStage: login "+ portalLogin + ", password provided " + !string.IsNullOrEmpty(portalPassword) + " ");
             var portalAuthObject = new PortalAuthorization(portalLogin , portalPassword);
 
-            // No token means nothing is deducted; the batch goes to "Exceptions" and the stage
+            // No token means nothing is deducted; the batch goes to "Fail" and the stage
             // throws.
             if (!portalAuthObject.TryGetAuthToken(out var accessToken, out var errorMessage))
             {
                 var extendedInfo = "CheckUserStatusStage failed: " + errorMessage;
                 Log.Logger.Error(extendedInfo);
-                Batch.MarkNextStage("Exceptions");
+                Batch.MarkNextStage("Fail");
                 throw new FlexiCaptureInvalidOperationException(extendedInfo);
             }
             Log.Logger.Verbose("BillingStage: Auth success ");
 
             var hookObject = new PageDeductionHook(accessToken);
 
-            // A failed deduction routes the batch to "Exceptions" with the portal's message, then
+            // A failed deduction routes the batch to "Fail" with the portal's message, then
             // throws.
             if (!hookObject.DeductPages(email,GetProjectName(),pagesCount,1,out var hookErrorMessage))
             {
                 var extendedInfo = "CheckUserStatusStage failed: " + hookErrorMessage;
                 Log.Logger.Error(extendedInfo);
-                Batch.MarkNextStage("Exceptions", hookErrorMessage);
+                Batch.MarkNextStage("Fail", hookErrorMessage);
                 throw new FlexiCaptureInvalidOperationException(extendedInfo);
             }
 

@@ -37,9 +37,9 @@ namespace BelriVo.FlexiCapture.Common.Workflow
             {
                 var extendedInfo = "CheckUserStatusStage failed: " + errorMessage;
                 Log.Logger.Error(extendedInfo);
-                // Failure routes the batch to "Exceptions" and then throws, so the agent also
+                // Failure routes the batch to "Fail" and then throws, so the agent also
                 // reports the error.
-                Batch.MarkNextStage("Exceptions");
+                Batch.MarkNextStage("Fail");
                 throw new FlexiCaptureInvalidOperationException(extendedInfo);
             }
 
@@ -47,13 +47,13 @@ namespace BelriVo.FlexiCapture.Common.Workflow
             Log.Logger.Verbose("CheckUserStatusStage : email " + clientsEMail);
 
             var checkUserStatusHook = new CheckUserStatusHook(accessToken);
-            // A refusal routes the batch to "Exceptions" with the portal's message and stops the
+            // A refusal routes the batch to "Fail" with the portal's message and stops the
             // workflow here.
             if (!checkUserStatusHook.CanBillUser(clientsEMail,GetProjectName(),out var checkStatusHookErrorMessage))
             {
                 var extendedInfo = "CheckUserStatusStage failed: " + checkStatusHookErrorMessage;
                 Log.Logger.Error(extendedInfo);
-                Batch.MarkNextStage("Exceptions", checkStatusHookErrorMessage);
+                Batch.MarkNextStage("Fail", checkStatusHookErrorMessage);
                 throw new FlexiCaptureInvalidOperationException(extendedInfo);
             }
             Log.Logger.Verbose("CheckUserStatusStage : Billing Success " + clientsEMail);

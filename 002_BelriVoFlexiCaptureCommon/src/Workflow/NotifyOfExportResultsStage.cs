@@ -21,7 +21,7 @@ namespace BelriVo.FlexiCapture.Common.Workflow
         {
             var portalLogin = ScriptContext.Project.GetEnvironmentVariable(EnvironmentalVariables.PortalLogin);
             var portalPassword = ScriptContext.Project.GetEnvironmentVariable(EnvironmentalVariables.PortalPassword);
-            // Authentication comes first; on failure the batch is routed to the "Exceptions" stage
+            // Authentication comes first; on failure the batch is routed to the "Fail" stage
             // before the stage throws.
             var portalAuthObject = new PortalAuthorization(portalLogin , portalPassword);
 
@@ -29,7 +29,7 @@ namespace BelriVo.FlexiCapture.Common.Workflow
             {
                 var extendedInfo = "CheckUserStatusStage failed: " + errorMessage;
                 Log.Logger.Error(extendedInfo);
-                Batch.MarkNextStage("Exceptions");
+                Batch.MarkNextStage("Fail");
                 throw new FlexiCaptureInvalidOperationException(extendedInfo);
             }
 
@@ -37,13 +37,13 @@ namespace BelriVo.FlexiCapture.Common.Workflow
             
 
             var notifyOfExportResults = new NotifyOfExportResults(accessToken);
-            // A failed notification routes the batch to "Exceptions" with the portal's message,
+            // A failed notification routes the batch to "Fail" with the portal's message,
             // then throws.
             if (!notifyOfExportResults.Notify(clientsEMail , GetProjectName(),Batch.Id, out var notifyErrorMessage))
             {
                 var extendedInfo = "CheckUserStatusStage failed: " + notifyErrorMessage;
                 Log.Logger.Error(extendedInfo);
-                Batch.MarkNextStage("Exceptions", notifyErrorMessage);
+                Batch.MarkNextStage("Fail", notifyErrorMessage);
                 throw new FlexiCaptureInvalidOperationException(extendedInfo);
             }
         }
