@@ -93,7 +93,7 @@ namespace SqlServer
                         {
                             case PreLogin: response.WritePreLoginResponse(); break;
                             case Login7: response.WriteLoginResponse(); break;
-                            case SqlBatch: Run(response, Encoding.Unicode.GetString(payload, SkipAllHeaders(payload), payload.Length - SkipAllHeaders(payload)), new List<(string, object)>(), Done); break;
+                            case SqlBatch: Run(response, Encoding.Unicode.GetString(payload[SkipAllHeaders(payload)..]), new List<(string, object)>(), Done); break;
                             case Rpc: RunRpc(response, payload); break;
                             case Attention: response.WriteDone(Done, 0x0020, 0); break;
                             default: response.WriteError($"The request type 0x{type:X2} is not served"); response.WriteDone(Done, 0x0002, 0); break;
