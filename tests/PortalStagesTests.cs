@@ -1,10 +1,10 @@
 using System;
+using System.Linq;
 using ABBYY.FlexiCapture;
 using ABBYY.FlexiCapture.FCTools;
 using Belrivo.Conventions.Models;
 using BelriVo.FlexiCapture.Common.Constants;
 using BelriVo.FlexiCapture.Common.Extensions;
-using BelriVo.FlexiCapture.Common.Models.Billing;
 using BelriVo.FlexiCapture.Common.Workflow;
 using Xunit;
 
@@ -33,6 +33,9 @@ namespace BelriVo.FlexiCapture.Common.Tests
 
         private static ProcessingCallback Billing(Batch batch) => Run(batch, (b, p) => new BillingStage(b, b.Documents, p));
 
+        private static ProcessingCallback ComputeStructure(Batch batch) =>
+            Run(batch, (b, p) => new ComputeBatchStructureStage(b, b.Documents, p));
+
         private static void Recognize(Batch batch, int pages)
         {
             foreach (var page in ((Document) batch.Documents[0]).Pages.GetRange(0, pages)) page.SectionName = "Invoice";
@@ -59,15 +62,17 @@ namespace BelriVo.FlexiCapture.Common.Tests
         public void Billing_DeductsThePagesRecognizedSinceTheSnapshot()
         {
             var batch = NewBatch("paid-billing@example.com", true);
+            Assert.Empty(ComputeStructure(batch).Errors);
             Recognize(batch, 3);
-            batch.SaveBatchStructureInfo(new BatchStructureInfo(batch));
+            Assert.Empty(Billing(batch).Errors);
+            // Sent back to recognition: the new snapshot replaces the stored one.
+            Assert.Empty(ComputeStructure(batch).Errors);
             Recognize(batch, 10);
-
             Assert.Empty(Billing(batch).Errors);
 
-            var deduction = Assert.Single(Host.Portal.Deductions, d => d.Email == "paid-billing@example.com");
-            Assert.Equal(7, deduction.PagesCount);
-            Assert.Equal("Invoices", deduction.ProjectName);
+            var deductions = Host.Portal.Deductions.Where(d => d.Email == "paid-billing@example.com").ToArray();
+            Assert.Equal(new[] { 3, 7 }, deductions.Select(d => d.PagesCount));
+            Assert.Equal("Invoices", deductions[1].ProjectName);
         }
 
         [Fact]
@@ -78,14 +83,15 @@ namespace BelriVo.FlexiCapture.Common.Tests
             Assert.Contains("No BatchStructureInfo after recognition", Assert.Single(Billing(noSnapshot).Errors));
 
             var fewer = NewBatch("paid-refused@example.com", true);
+            ComputeStructure(fewer);
             Recognize(fewer, 5);
-            fewer.SaveBatchStructureInfo(new BatchStructureInfo(fewer));
+            ComputeStructure(fewer);
             foreach (var page in ((Document) fewer.Documents[0]).Pages) page.SectionName = "";
             Recognize(fewer, 4);
             Assert.Contains("pagesAfter '4'< pagesBefore 5", Assert.Single(Billing(fewer).Errors));
 
             var none = NewBatch("paid-refused@example.com", true);
-            Run(none, (b, p) => new ComputeBatchStructureStage(b, b.Documents, p));
+            ComputeStructure(none);
             Assert.Contains("no recognized pages", Assert.Single(Billing(none).Errors));
             Assert.DoesNotContain(Host.Portal.Deductions, d => d.Email == "paid-refused@example.com");
         }

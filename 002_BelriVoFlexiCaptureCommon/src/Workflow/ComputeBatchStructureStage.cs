@@ -31,7 +31,7 @@ namespace BelriVo.FlexiCapture.Common.Workflow
                 }
             }
 
-            Batch.SaveBatchStructureInfo(batchStructureInfo);
+            Batch.SaveBatchStructureInfo(batchStructureInfo, force: true);
         }
     }
 }
