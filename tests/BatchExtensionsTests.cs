@@ -39,6 +39,7 @@ namespace BelriVo.FlexiCapture.Common.Tests
             Assert.Equal("3", batch.Properties.Get(Properties.DocumentForwardToStage));
             batch.SetErrorMessage("broken");
             Assert.Equal("broken", batch.Properties.Get(Properties.DocumentExceptionReason));
+            Assert.Equal("sent back", batch.Properties.Get(Properties.BatchExceptionReason));
         }
 
         [Fact]

@@ -10,7 +10,7 @@ namespace BelriVo.FlexiCapture.Common.Constants
         public static readonly string BatchForwardToStage = nameof(BatchForwardToStage);
         public static readonly string DocumentForwardToStage = nameof(DocumentForwardToStage);
         public static readonly string BatchExceptionReason = nameof(BatchExceptionReason);
-        public static readonly string DocumentExceptionReason = nameof(BatchExceptionReason);
+        public static readonly string DocumentExceptionReason = nameof(DocumentExceptionReason);
 
         public static readonly string DocumentDoNotRecognize = nameof(DocumentDoNotRecognize);
 
