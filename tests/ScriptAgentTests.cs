@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ABBYY.FlexiCapture;
 using BelriVo.FlexiCapture.Common.Extensions.Exceptions;
 using BelriVo.FlexiCapture.Common.Rules;
 using BelriVo.FlexiCapture.Common.Workflow;
 using Serilog;
+using Serilog.Core;
+using Serilog.Events;
 using Xunit;
 
 namespace BelriVo.FlexiCapture.Common.Tests
@@ -35,6 +38,11 @@ namespace BelriVo.FlexiCapture.Common.Tests
         {
             public CommonRule(IRuleContext context) : base(context) { }
             public override void Execute() => throw new FlexiCaptureSecurityException("rule refused");
+        }
+
+        private class Events : List<LogEvent>, ILogEventSink
+        {
+            public void Emit(LogEvent logEvent) => Add(logEvent);
         }
 
         [Fact]
@@ -94,10 +102,13 @@ namespace BelriVo.FlexiCapture.Common.Tests
             new FcScriptAgent(new BatchStage(batch, new ProcessingCallback(), null));
             Assert.IsType<Serilog.Core.Logger>(Log.Logger);
 
-            var configured = new LoggerConfiguration().CreateLogger();
+            var events = new Events();
+            var configured = new LoggerConfiguration().WriteTo.Sink(events).CreateLogger();
             Log.Logger = configured;
-            new FcScriptAgent(new[] { new BatchStage(batch, new ProcessingCallback(), null) });
+            var failure = new FlexiCaptureInvalidOperationException("stage broke");
+            new FcScriptAgent(new[] { new BatchStage(batch, new ProcessingCallback(), failure), new BatchStage(batch, new ProcessingCallback(), failure) }).Process();
             Assert.Same(configured, Log.Logger);
+            Assert.Equal(2, events.Count(e => e.Exception == failure));
             Log.CloseAndFlush();
         }
     }

@@ -16,6 +16,7 @@ namespace BelriVo.FlexiCapture.Common
     public class FcScriptAgent
     {
         public IEnumerable<IFlexiCaptureScript> Scripts { get; private set; }
+        private bool _loggerCreated;
         /// <summary>
         /// A single script is wrapped in a one-item list so Process treats both constructors alike.
         /// </summary>
@@ -41,6 +42,7 @@ namespace BelriVo.FlexiCapture.Common
             if (Log.Logger.GetType().Name == "SilentLogger")
             {
                 Log.Logger = Logger.Logger.Create();
+                _loggerCreated = true;
             }
         }
 
@@ -83,15 +85,12 @@ namespace BelriVo.FlexiCapture.Common
                     Log.Fatal(e, $"Unexpected error: {e}, {GetLogInfo(flexiCaptureScript)}");
                     flexiCaptureScript.ProcessError(e);
                 }
-                finally
-                {
-                    // Flushes after every script, so log events are written even if the host ends
-                    // the process right after this call.
-                    Log.CloseAndFlush();
-                }
 
 
             }
+            // Flushes once every script has run, so log events are written even if the host ends
+            // the process right after this call; a logger the host configured is left to the host.
+            if (_loggerCreated) Log.CloseAndFlush();
         }
 
         /// <summary>
