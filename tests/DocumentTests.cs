@@ -110,6 +110,10 @@ namespace BelriVo.FlexiCapture.Common.Tests
             Assert.Throws<FlexiCaptureInvalidProjectConfigurationException>(() =>
                 document.MapToClass<Invoice>(new Dictionary<string, string> { ["Quantity"] = "Missing" }));
             Assert.Null(document.MapToClass<Invoice>(new Dictionary<string, string> { ["Discount"] = nameof(Invoice.Discount) }, true).Discount);
+            Assert.Equal(default, document.MapToClass<Invoice>(new Dictionary<string, MappingConfig>
+            {
+                ["Discount"] = new DateTimeMappingConfig { PropertyName = nameof(Invoice.Date), TimeZoneDifference = -1 }
+            }).Date);
         }
     }
 }

@@ -98,8 +98,9 @@ namespace BelriVo.FlexiCapture.Common.Mapping
                         }
 
                         // The shift is in whole or fractional hours. For example, 10:00 with
-                        // TimeZoneDifference 2 becomes 12:00 before any UTC conversion.
-                        if (mappingPair.Value is DateTimeMappingConfig dateTimeMappingConfig && parameters[1] is DateTime)
+                        // TimeZoneDifference 2 becomes 12:00 before any UTC conversion. Only a parsed value
+                        // is shifted; an ignored parse failure leaves the property alone.
+                        if (result1 is true && mappingPair.Value is DateTimeMappingConfig dateTimeMappingConfig && parameters[1] is DateTime)
                         {
                             var dateTime = (DateTime) parameters[1];
 
