@@ -78,14 +78,14 @@ namespace BelriVo.FlexiCapture.Common.Workflow
             }
         }
         /// <summary>
-        /// The plain attachment is removed before the encrypted one is saved, so only one copy
-        /// remains afterwards.
+        /// The encrypted info is saved before the plain attachment is removed, so only one copy
+        /// remains afterwards and a failed save leaves the unencrypted copy in place.
         /// </summary>
         private void EncryptBatchInfo(Belrivo.Conventions.Models.BatchInfo batchInfo)
         {
+           Batch.SaveBatchInfo(batchInfo);
             if (Batch.Attachments.Has(FCConstants.BatchUnencryptedAttachmentName))
                 Batch.Attachments.Delete(FCConstants.BatchUnencryptedAttachmentName);
-           Batch.SaveBatchInfo(batchInfo);
         }
 
         /// <summary>
