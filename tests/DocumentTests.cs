@@ -23,6 +23,7 @@ namespace BelriVo.FlexiCapture.Common.Tests
         private static Document NewDocument()
         {
             var document = Host.NewBatch().AddDocument(1);
+            document.Children.Add(new Field("Link", TExportFieldType.EFT_GroupInChild));
             document.Children.Add(new Field("Quantity", value: "12"));
             document.Children.Add(new Field("Date", value: "2024-01-02T10:00:00"));
             document.Children.Add(new Field("Discount", value: "none"));

@@ -43,8 +43,9 @@ namespace BelriVo.FlexiCapture.Common.Mapping
                                    FlexiCaptureInvalidProjectConfigurationException(
                                        "Invalid mapping in MapToClass method. Cannot fieFiled " + mappingPair.Key);
 
-                // If several fields share the same full name, the first one wins.
-                var field = fields.FirstOrDefault(f => f.FullName.Equals(mappingPair.Key,
+                // If several fields share the same full name, the first one wins. The null entries
+                // of group-in-child fields match nothing.
+                var field = fields.FirstOrDefault(f => f != null && f.FullName.Equals(mappingPair.Key,
                     StringComparison.InvariantCulture));
 
                 if (field == null)
