@@ -95,7 +95,7 @@ namespace BelriVo.FlexiCapture.Common.Tests
         }
 
         [Fact]
-        public void Constructor_SetsUpTheDatabaseLoggerOnlyWhenNoneIsConfigured()
+        public void Logger_DatabaseLoggerOnlyWhenNoneIsConfiguredAndAHostsOneServesEveryScript()
         {
             var batch = Host.NewBatch();
             Log.CloseAndFlush();
