@@ -7,9 +7,9 @@ namespace Belrivo.Conventions.Models
 {
     public class FlexiCaptureProcessingParams : INotifyPropertyChanged
     {
-        private WorkflowTypes _WorkflowTypes;
-        private WTExportVariants _WTExportVariants;
-        private Cloud.Clients.FlexiCapture.DataSet.CreateDocumentOptions _WtAssemblingRules;
+        private WorkflowTypes _workflowType;
+        private WTExportVariants _wtExportVariants;
+        private CreateDocumentOptions _wtAssemblingRules;
 
 
         /// <summary>
@@ -18,10 +18,10 @@ namespace Belrivo.Conventions.Models
         /// </summary>
         public WorkflowTypes WorkflowType
         {
-            get => _WorkflowTypes;
+            get => _workflowType;
             set
             {
-                _WorkflowTypes = value;
+                _workflowType = value;
 
                 OnPropertyChanged(nameof(WorkflowType));
             }
@@ -30,11 +30,11 @@ namespace Belrivo.Conventions.Models
 
         public WTExportVariants WtExportVariants 
         { 
-            get => _WTExportVariants; 
+            get => _wtExportVariants; 
             
             set
             {
-                _WTExportVariants = value;
+                _wtExportVariants = value;
 
                 OnPropertyChanged(nameof(WtExportVariants));
             }
@@ -42,11 +42,11 @@ namespace Belrivo.Conventions.Models
 
         public CreateDocumentOptions WtAssemblingRules 
         {
-            get => _WtAssemblingRules; 
+            get => _wtAssemblingRules; 
             
             set
             {
-                _WtAssemblingRules = value;
+                _wtAssemblingRules = value;
 
                 OnPropertyChanged(nameof(WtAssemblingRules));
             } 
@@ -70,15 +70,15 @@ namespace Belrivo.Conventions.Models
         {
             // No handler can be attached before this method returns, so these assignments notify
             // nobody.
-            var params1 = new FlexiCaptureProcessingParams();
-            params1.WorkflowType = WorkflowTypes.Unattanded;
-            params1.WtAssemblingRules = CreateDocumentOptions.ForEachFile;
+            var defaultParams = new FlexiCaptureProcessingParams();
+            defaultParams.WorkflowType = WorkflowTypes.Unattanded;
+            defaultParams.WtAssemblingRules = CreateDocumentOptions.ForEachFile;
             // Six export values are OR-ed into one.
-            params1.WtExportVariants = WTExportVariants.ExportToXML | WTExportVariants.ExportToXLS
+            defaultParams.WtExportVariants = WTExportVariants.ExportToXML | WTExportVariants.ExportToXLS
                 | WTExportVariants.ExportToCSV | WTExportVariants.ExportToTXT | WTExportVariants.ExportToTIFF
                 | WTExportVariants.ExportToPDF;
             
-            return params1;
+            return defaultParams;
         }
     }
 }
