@@ -76,15 +76,15 @@ namespace BelriVo.FlexiCapture.Common.Mapping
                             typeof(ConverterHelper).GetMethod("TryConvertTo",
                                 System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public);
 
-                        var generic = tryConvertToMethodInfo?.MakeGenericMethod(propertyType);
+                        var tryConvertTo = tryConvertToMethodInfo?.MakeGenericMethod(propertyType);
 
                         // The second slot receives the out value of TryConvertTo through
                         // reflection.
                         var parameters = new object[] {documentValue, null};
 
-                        var result1 = generic?.Invoke(null, parameters);
+                        var converted = tryConvertTo?.Invoke(null, parameters);
 
-                        if (result1 != null && (bool) result1)
+                        if (converted is true)
                         {
                             property.SetValue(result, parameters[1]);
                         }
@@ -101,10 +101,8 @@ namespace BelriVo.FlexiCapture.Common.Mapping
                         // The shift is in whole or fractional hours. For example, 10:00 with
                         // TimeZoneDifference 2 becomes 12:00 before any UTC conversion. Only a parsed value
                         // is shifted; an ignored parse failure leaves the property alone.
-                        if (result1 is true && mappingPair.Value is DateTimeMappingConfig dateTimeMappingConfig && parameters[1] is DateTime)
+                        if (converted is true && mappingPair.Value is DateTimeMappingConfig dateTimeMappingConfig && parameters[1] is DateTime dateTime)
                         {
-                            var dateTime = (DateTime) parameters[1];
-
                             if (dateTimeMappingConfig.TimeZoneDifference != 0)
                                 dateTime = dateTime.AddHours(dateTimeMappingConfig.TimeZoneDifference);
 
