@@ -14,8 +14,7 @@ namespace BelriVo.FlexiCapture.Common.Extensions
         /// </summary>
         public static void MarkNextStage(this IDocument document, string stageName)
         {
-            ProcessingStatus processingStatus;
-            if (!Enum.TryParse(stageName, out processingStatus))
+            if (!Enum.TryParse(stageName, out ProcessingStatus processingStatus))
 
                 throw new FlexiCaptureInvalidOperationException($"Document {document.Id}, The stage {stageName} is not a valid stage");
 
@@ -41,10 +40,10 @@ namespace BelriVo.FlexiCapture.Common.Extensions
             try
             {
                 Log.Logger.Verbose("TryGetNextStage for " + document.Id + " ");
-                int resultToForwardFromInt =
+                int stageId =
                     int.Parse(document.Properties.Get(Properties.DocumentForwardToStage));
 
-                stageName = ((ProcessingStatus)resultToForwardFromInt).ToString();
+                stageName = ((ProcessingStatus)stageId).ToString();
                 return true;
             }
             catch
