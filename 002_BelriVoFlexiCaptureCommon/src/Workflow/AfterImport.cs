@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using ABBYY.FlexiCapture;
+using Belrivo.Cloud.Clients.FlexiCapture.DataSet;
 using Belrivo.Conventions.Constants;
+using Belrivo.Conventions.Models;
 using BelriVo.FlexiCapture.Common.Extensions;
 using BelriVo.FlexiCapture.Common.Extensions.Exceptions;
 using BelriVo.FlexiCapture.Common.Helpers;
@@ -81,7 +83,7 @@ namespace BelriVo.FlexiCapture.Common.Workflow
         /// The encrypted info is saved before the plain attachment is removed, so only one copy
         /// remains afterwards and a failed save leaves the unencrypted copy in place.
         /// </summary>
-        private void EncryptBatchInfo(Belrivo.Conventions.Models.BatchInfo batchInfo)
+        private void EncryptBatchInfo(BatchInfo batchInfo)
         {
            Batch.SaveBatchInfo(batchInfo);
             if (Batch.Attachments.Has(FCConstants.BatchUnencryptedAttachmentName))
@@ -97,12 +99,12 @@ namespace BelriVo.FlexiCapture.Common.Workflow
             var databaseHelper = new DatabaseHelper(Batch.GetEnvironmentVariable(Constants.EnvironmentalVariables.ProjectDatabaseConnectionString));
             var companyIdentifier = databaseHelper.GetCompanyGroupIdByUsername(Batch.CreatedBy.Name);
 
-            var newBatchInfo = new Belrivo.Conventions.Models.BatchInfo
+            var newBatchInfo = new BatchInfo
             {
                 BatchName = Batch.Name,
                 UserIdentifier = Batch.CreatedBy.Name,
                 CompanyIdentifier = companyIdentifier.ToString() ,
-                FlexiCaptureProcessingParams = Belrivo.Conventions.Models. FlexiCaptureProcessingParams.CreateDefaultParams(),
+                FlexiCaptureProcessingParams = FlexiCaptureProcessingParams.CreateDefaultParams(),
                 AdditionalInfo = "None"
             };
 
@@ -116,14 +118,14 @@ namespace BelriVo.FlexiCapture.Common.Workflow
         /// <summary>
         /// Valid only when name and creator match the batch and an export variant is set.
         /// </summary>
-        private bool BatchInfoIsValid(Belrivo.Conventions.Models.BatchInfo batchInfo)
+        private bool BatchInfoIsValid(BatchInfo batchInfo)
         {
             Log.Logger.Verbose("checkng whether the existing batchInfo is valid");
             var databaseHelper = new DatabaseHelper(Batch.GetEnvironmentVariable(Constants.EnvironmentalVariables.ProjectDatabaseConnectionString));
 
             return  batchInfo.BatchName == Batch.Name 
                 && batchInfo.UserIdentifier == Batch.CreatedBy.Name
-                && batchInfo.FlexiCaptureProcessingParams.WtExportVariants != Belrivo.Cloud.Clients.FlexiCapture.DataSet.WTExportVariants.Undefined;
+                && batchInfo.FlexiCaptureProcessingParams.WtExportVariants != WTExportVariants.Undefined;
         }
         private bool BatchWasCreatedByBelrivoPortal()
         {
@@ -136,7 +138,7 @@ namespace BelriVo.FlexiCapture.Common.Workflow
             var adminNames = databaseHelper.GetTenantAdministratorsUserNamesByProjectId(Batch.Project.Id).ToList();
             var creator = GetCreator() ?? throw new FlexiCaptureObjectNotFoundException("Cannot find creator for batch "+ Batch.Name);
             Log.Logger.Verbose("creator " + creator);
-            return adminNames.Any(admin => admin.Equals(creator, System.StringComparison.InvariantCultureIgnoreCase));
+            return adminNames.Any(admin => admin.Equals(creator, StringComparison.InvariantCultureIgnoreCase));
         }
 
         /// <summary>
