@@ -61,10 +61,9 @@ namespace BelriVo.FlexiCapture.Common.Helpers
                 throw new FlexiCaptureSecurityException("Cannot find company group for the user '" + userName + "'");
             }
 
-            var companyGroupName = companyGroup;
             // Same lookup as GetCompanyGroupNameByUsername, then the group's Id is resolved by
             // name with a second query.
-            return GetCompanyGroupIdByGroupName(companyGroupName);
+            return GetCompanyGroupIdByGroupName(companyGroup);
         }
 
         /// <summary>
@@ -91,8 +90,7 @@ namespace BelriVo.FlexiCapture.Common.Helpers
                         Log.Logger.Debug("DatabaseHelper GetUsersGroupNames  command executed");
                         while (reader.Read())
                         {
-                            var isOk = int.TryParse(reader[0].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out var result);
-                            if (!isOk)
+                            if (!int.TryParse(reader[0].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out var result))
                             {
                                 Log.Logger.Error("GetCompanyGroupNameIdByUsername cannot parse " + reader[0]);
                                 throw new ArgumentException("GetCompanyGroupNameIdByUsername cannot parse " + reader[0]);
