@@ -14,7 +14,7 @@ namespace BelriVo.FlexiCapture.Common.Security
         public static string CreateMd5(string input)
         {   using(MD5 md5 = MD5.Create()) 
             {
-                   byte[] inputBytes = System.Text.Encoding.ASCII.GetBytes(input);
+                   byte[] inputBytes = Encoding.ASCII.GetBytes(input);
                     byte[] hashBytes = md5.ComputeHash(inputBytes);
 
                var sb = new StringBuilder();

@@ -16,8 +16,7 @@ namespace BelriVo.FlexiCapture.Common.Workflow
         {
             // With no batch given, it is taken from the first document, which needs at least one
             // document.
-            IBatch b = batch ?? documents?[0].Batch ?? throw new ArgumentNullException($"batch in {GetType()}");
-            Batch = b;
+            Batch = batch ?? documents?[0].Batch ?? throw new ArgumentNullException($"batch in {GetType()}");
             // With no documents given, the batch's own documents are used.
             Documents = documents ?? batch.Documents ?? throw new ArgumentNullException($"documents in {GetType()}");
             Processing = processing;

@@ -57,7 +57,7 @@ namespace BelriVo.FlexiCapture.Common.Workflow
                 throw new FlexiCaptureInvalidOperationException(extendedInfo);
             }
             Log.Logger.Verbose("CheckUserStatusStage : Billing Success " + clientsEMail);
-            var batchInfo = Batch.GetBatchInfo();
+            Batch.GetBatchInfo();
         }
 
         private string GetProjectName()
