@@ -31,18 +31,16 @@ namespace BelriVo.FlexiCapture.Common.Logger.Extensions
             var value = targetToLog switch
             {
                 ValueType _ => targetToLog.ToString(),
-                string _ => targetToLog!.ToString(),
-                _ when gotIt => loggerMethod!.Invoke(targetToLog, new[] { targetToLog }).ToString(),
+                string _ => targetToLog.ToString(),
+                _ when gotIt => loggerMethod.Invoke(targetToLog, new[] { targetToLog }).ToString(),
                 _ => GetLoggableInfoForProperties(targetToLog, extendedType, recursionStopper)
             };
 
-            var json = JsonConvert.SerializeObject(new
+            return JsonConvert.SerializeObject(new
             {
                 Type = typeStr,
                 Value = value
             });
-
-            return json;
         }
 
         private static string GetLoggableInfoForProperties(object targetToLog, Type extendedType, int recursionStopper)
@@ -58,7 +56,7 @@ namespace BelriVo.FlexiCapture.Common.Logger.Extensions
             {
                 // Indexer getters take parameters and cannot be read without arguments, so they
                 // are skipped.
-                if (property.GetGetMethod()!.GetParameters().Length != 0)
+                if (property.GetGetMethod().GetParameters().Length != 0)
                     continue;
                 // A throwing getter surfaces as TargetInvocationException and is skipped silently;
                 // other failures are logged and the walk goes on.
@@ -84,7 +82,7 @@ namespace BelriVo.FlexiCapture.Common.Logger.Extensions
                 : string.Empty;
         }
 
-        private static bool TryGetGetLoggableInfoMethod(Type extendedType, out MethodInfo? infoMethod)
+        private static bool TryGetGetLoggableInfoMethod(Type extendedType, out MethodInfo infoMethod)
         {
             infoMethod = null;
             // Plain object has no specific overload and goes straight to the property dump.
