@@ -215,8 +215,7 @@ namespace BelriVo.FlexiCapture.Common.Extensions {
         /// </summary>
         internal static void SaveBatchStructureInfo(this IBatch batch, BatchStructureInfo batchStructureInfo, bool force = false)
         {
-            const bool forced = true;
-            Log.Logger.Verbose($"Saving BatchStructureInfo to {batch.Id} forced: {forced}");
+            Log.Logger.Verbose($"Saving BatchStructureInfo to {batch.Id} forced: {force}");
             if (!force && batch.Attachments.Has(FCConstants.BatchStructureAttachmentName))//if it is already in place
                 throw new SecurityException($"Batch {batch.Name} already has BatchStructureInfo attachment");
             var attachment = batch.Attachments.Has(FCConstants.BatchStructureAttachmentName)
