@@ -81,11 +81,11 @@ namespace BelriVo.FlexiCapture.Common.Workflow
             }
             Log.Logger.Verbose("BillingStage: Auth success ");
 
-            var hookObject = new PageDeductionHook(accessToken);
+            var pageDeductionHook = new PageDeductionHook(accessToken);
 
             // A failed deduction routes the batch to "Fail" with the portal's message, then
             // throws.
-            if (!hookObject.DeductPages(email,GetProjectName(),pagesCount,1,out var hookErrorMessage))
+            if (!pageDeductionHook.DeductPages(email,GetProjectName(),pagesCount,1,out var hookErrorMessage))
             {
                 var extendedInfo = "CheckUserStatusStage failed: " + hookErrorMessage;
                 Log.Logger.Error(extendedInfo);
