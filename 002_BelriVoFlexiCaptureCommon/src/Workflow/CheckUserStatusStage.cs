@@ -57,7 +57,6 @@ namespace BelriVo.FlexiCapture.Common.Workflow
                 throw new FlexiCaptureInvalidOperationException(extendedInfo);
             }
             Log.Logger.Verbose("CheckUserStatusStage : Billing Success " + clientsEMail);
-            Batch.GetBatchInfo();
         }
 
         private string GetProjectName()
